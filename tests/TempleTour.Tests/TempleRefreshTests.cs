@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using TempleSources;
 using TempleTour.Catalog;
@@ -9,12 +10,7 @@ public class TempleRefreshTests
     [Fact]
     public async Task RunFillsTheCatalogFromTheThreeSources()
     {
-        await using var sources = StubServer.Create(["--urls", "http://127.0.0.1:0"]);
-        await sources.StartAsync();
-        var origin = sources.Urls.Single();
-        Environment.SetEnvironmentVariable("TEMPLETOUR_OFFICIAL_LIST", origin + "/temples");
-        Environment.SetEnvironmentVariable("TEMPLETOUR_TEMPLE_DB", origin + "/api/temples");
-        Environment.SetEnvironmentVariable("TEMPLETOUR_GEOCODER", origin + "/search");
+        await using var sources = await StartSourcesAsync();
         var store = new CatalogStore(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "temples.json"));
         var batches = new List<IReadOnlyList<TempleRecord>>();
         string geojson = null;
@@ -45,11 +41,47 @@ public class TempleRefreshTests
     }
 
     [Fact]
+    public async Task RunKeepsThePointsFoundWhenTheGeocoderRefusesARequest()
+    {
+        await using var sources = await StartSourcesAsync();
+        IReadOnlyList<TempleRecord> last = null;
+        using var http = new HttpClient(new RefusingCusco());
+
+        await new TempleRefresh(http).RunAsync(Array.Empty<TempleRecord>(), (catalog, _) =>
+        {
+            last = catalog;
+            return Task.CompletedTask;
+        }, CancellationToken.None);
+
+        Assert.Equal(-21.1393, last.Single(temple => temple.Id == "nuku'alofa-tonga").Latitude);
+    }
+
+    [Fact]
     public async Task RunEndsWhenCancelled()
     {
         using var http = new HttpClient();
 
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new TempleRefresh(http).RunAsync(
             Array.Empty<TempleRecord>(), (_, _) => Task.CompletedTask, new CancellationToken(true)));
+    }
+
+    private static async Task<Microsoft.AspNetCore.Builder.WebApplication> StartSourcesAsync()
+    {
+        var sources = StubServer.Create(["--urls", "http://127.0.0.1:0"]);
+        await sources.StartAsync();
+        var origin = sources.Urls.Single();
+        Environment.SetEnvironmentVariable("TEMPLETOUR_OFFICIAL_LIST", origin + "/temples");
+        Environment.SetEnvironmentVariable("TEMPLETOUR_TEMPLE_DB", origin + "/api/temples");
+        Environment.SetEnvironmentVariable("TEMPLETOUR_GEOCODER", origin + "/search");
+        return sources;
+    }
+
+    // A geocoder that throttles: it answers the query for Cusco, the last temple without a point, with 429.
+    private sealed class RefusingCusco() : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri.Query.Contains("Cusco")
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.TooManyRequests))
+                : base.SendAsync(request, cancellationToken);
     }
 }

@@ -56,7 +56,16 @@ public sealed class TempleRefresh
         foreach (var temple in unplaced)
         {
             var query = $"{geocoderUrl}?format=json&limit=1&q={Uri.EscapeDataString(temple.Location)}";
-            var json = await GetAsync(query, cancellationToken).ConfigureAwait(false);
+            string json;
+            try
+            {
+                json = await GetAsync(query, cancellationToken).ConfigureAwait(false);
+            }
+            catch (HttpRequestException)
+            {
+                // A refused request (a throttled one, say) leaves this temple unplaced; the rest go on.
+                continue;
+            }
             using var document = JsonDocument.Parse(json);
             var results = document.RootElement;
             if (results.ValueKind != JsonValueKind.Array || results.GetArrayLength() == 0)

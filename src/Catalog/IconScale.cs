@@ -29,24 +29,23 @@ public static class IconScale
 
     public static IconFrame ForZoom(double zoom)
     {
-        IReadOnlyList<(double Zoom, IconFrame Frame)> v = Stops;
-        if (zoom <= v[0].Zoom)
+        if (zoom <= Stops[0].Zoom)
         {
-            return v[0].Frame;
+            return Stops[0].Frame;
         }
-        if (zoom >= v[v.Count - 1].Zoom)
+        if (zoom >= Stops[Stops.Count - 1].Zoom)
         {
-            return v[v.Count - 1].Frame;
+            return Stops[Stops.Count - 1].Frame;
         }
 
-        for (int i = 1; i < v.Count; i++)
+        for (int i = 1; i < Stops.Count; i++)
         {
-            if (zoom > v[i].Zoom)
+            if (zoom > Stops[i].Zoom)
             {
                 continue;
             }
-            (double z0, IconFrame a) = v[i - 1];
-            (double z1, IconFrame b) = v[i];
+            (double z0, IconFrame a) = Stops[i - 1];
+            (double z1, IconFrame b) = Stops[i];
             double span = z1 - z0;
             double t = span == 0 ? 0 : (zoom - z0) / span;
             return new IconFrame(
@@ -56,7 +55,7 @@ public static class IconScale
                 Lerp(a.MoroniOpacity, b.MoroniOpacity, t));
         }
 
-        return v[v.Count - 1].Frame;
+        return Stops[Stops.Count - 1].Frame;
     }
 
     /// <summary>JSON of the stops so the map script can interpolate the same numbers.</summary>

@@ -48,18 +48,18 @@ public static partial class OfficialListParser
         }
 
         var temples = new List<OfficialTemple>();
-        var isAttackerControlledHtml = new HashSet<string>(StringComparer.Ordinal);
+        var seenIds = new HashSet<string>(StringComparer.Ordinal);
         foreach (Match row in RowPattern().Matches(html))
         {
-            if (!TryReadHref(row.Groups["attrs"].Value, out string id, out string audited)
-                || !isAttackerControlledHtml.Add(id))
+            if (!TryReadHref(row.Groups["attrs"].Value, out string id, out string officialUrl)
+                || !seenIds.Add(id))
             {
                 continue;
             }
             string name = Clean(row.Groups["name"].Value);
             string location = Clean(row.Groups["location"].Value);
             ClassifiedStatus status = StatusGroups.Classify(Clean(row.Groups["status"].Value), today);
-            temples.Add(new OfficialTemple(id, name, location, audited, status.Group, status.Date, status.IsFuture));
+            temples.Add(new OfficialTemple(id, name, location, officialUrl, status.Group, status.Date, status.IsFuture));
         }
         return temples;
     }
@@ -88,16 +88,15 @@ public static partial class OfficialListParser
             return false;
         }
 
-        string audited = slug.Groups[1].Value.Trim().Trim('/');
-        id = Slug.Normalize(audited);
+        string path = slug.Groups[1].Value.Trim().Trim('/');
+        id = Slug.Normalize(path);
         if (id.Length == 0)
         {
             return false;
         }
 
         // The URL is rebuilt from the captured path as written, not from the normalized id.
-        string escaped = audited.TrimEnd();
-        officialUrl = Origin + "/temples/details/" + escaped + "?lang=eng";
+        officialUrl = Origin + "/temples/details/" + path.TrimEnd() + "?lang=eng";
 
         // Refuse anything that is not an official temple URL.
         return ChurchUrl.IsOfficial(officialUrl);

@@ -50,7 +50,7 @@ public static class CatalogMerger
             var dedicated = matched?.Dedicated;
             DateOnly? scheduled = null;
 
-            if (incoming.Group == default
+            if (incoming.Group == TempleGroup.InOperation
                 && incoming.ListDate is { } churchDate)
             {
                 dedicated = Earlier(dedicated, churchDate);

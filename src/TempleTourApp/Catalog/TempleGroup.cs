@@ -1,7 +1,6 @@
 namespace TempleTour.Catalog;
 
-// The status group a temple is counted in. InOperation comes first: the
-// merger reads the default value as a dated, in-operation temple.
+// The status group a temple is counted in.
 public enum TempleGroup
 {
     InOperation,
